@@ -54,7 +54,7 @@ namespace PDFMerger
 
             try
             {
-                archivePDF = string.Format(@"{0}\{1}.pdf", args[1], args[2]);
+                archivePDF = Path.Combine(args[1], args[2] + ".pdf");
 
                 // Load input xml
                 XmlDocument doc = new XmlDocument();
