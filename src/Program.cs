@@ -39,12 +39,12 @@ namespace PDFMerger
                 // No incorrect inputs, proceed to input validation
 
                 // check first path is valid & exists
-                if (!File.Exists(@args[0]))
+                if (!File.Exists(args[0]))
                 {
                     MessageBox.Show(new ArgumentException(string.Format("First argument provided {0}: path to xml is not valid\n", args[0])).Message, title);
                     return;
                 }
-                else if (!Directory.Exists(@args[1]))
+                else if (!Directory.Exists(args[1]))
                 {
                     MessageBox.Show(new ArgumentException(string.Format("Second argument provided {0}: output path is not valid\n", args[1])).Message, title);
                     return;
